@@ -35,7 +35,9 @@ public class NetEnvTests
     var r=Program.NetEnv("-out", enc, "-ci", "de-AT");
 
     Assert.Equal(new byte[] { 0xFF, 0xFE, (byte)'i', 0 }, r.OutBytes[..4]);
-    Assert.Contains("LCID: 3079", System.Text.Encoding.Unicode.GetString(r.OutBytes));
+    var text=System.Text.Encoding.Unicode.GetString(r.OutBytes);
+    Assert.Contains("output code page: 1200", text);
+    Assert.Contains("LCID: 3079", text);
   }
 
   [Theory]

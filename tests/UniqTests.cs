@@ -86,6 +86,7 @@ public class UniqTests
   [InlineData(new[] { "-ci", "xx" }, "Error: 'xx' is not a valid culture")]
   [InlineData(new[] { "-w" }, "Error at -w: compare characters expected")]
   [InlineData(new[] { "-x" }, "Error at -x: unrecognized option")]
+  [InlineData(new[] { "" }, "Error: unknown option ")]
   public void Errors(string[] args, string error)
   {
     var r=Program.Uniq("a\n", args);

@@ -236,9 +236,8 @@ namespace common
     {
       for (int i=0; i<args.Length; i++)
       {
-        // An empty argument makes args[i][0] throw IndexOutOfRangeException, which happens before
-        // the try block in Main.
-        if (switches.Contains(args[i][0]))
+        // An empty argument is no switch, so it is reported like any other bare argument.
+        if (args[i].Length>0 && switches.Contains(args[i][0]))
         {
           // When toLower is set, the whole argument is lowercased before the switch character is
           // stripped, so "/CI" and "-ci" both become "ci".
@@ -453,11 +452,10 @@ namespace common
 
     internal override void SetValue(T data, string s)
     {
-      // Only the stored copy is lowercased for checks and the required test; the target property
-      // receives the value as typed.
+      // The lowercased value is both checked and stored in the target property.
       Value=valueToLower ? s.ToLower() : s;
       var p=parameter.GetPropertyInfo();
-      p.SetValue(data, s, null);
+      p.SetValue(data, Value, null);
     }
 
 

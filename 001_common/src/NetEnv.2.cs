@@ -52,7 +52,8 @@ namespace common
           Console.WriteLine("input Windows code page: "+ci.WindowsCodePage.ToString());
           Console.WriteLine("input encoding: "+ci.EncodingName);
 
-          ci=Console.OutputEncoding;
+          // The writer installed by Context holds the encoding that output really uses.
+          ci=Console.Out.Encoding;
           Console.WriteLine("output code page: "+ci.CodePage.ToString());
           Console.WriteLine("output Windows code page: "+ci.WindowsCodePage.ToString());
           Console.WriteLine("output encoding: "+ci.EncodingName);

@@ -156,7 +156,10 @@ namespace common
       var o=Console.OpenStandardOutput();
       // A fresh writer is installed even when no encoding is given, falling back to the current
       // output encoding; AutoFlush keeps output visible at once without a Flush on exit.
-      Console.SetOut(new StreamWriter(o, outenc??Console.OutputEncoding) { AutoFlush=true });
+      var enc=outenc??Console.OutputEncoding;
+      // UTF-8 goes out without a byte order mark, which would stand in front of the first line.
+      if (enc.CodePage==Encoding.UTF8.CodePage) enc=new UTF8Encoding(false);
+      Console.SetOut(new StreamWriter(o, enc) { AutoFlush=true });
     }
 
     #region init/dispose pattern

@@ -133,8 +133,8 @@ namespace common
 		{
 			for (int i = 0; i < args.Length; i++)
 			{
-				// An empty argument makes args[i][0] throw.
-				if (switches.Contains(args[i][0]))
+				// An empty argument is no switch, so it is reported like any other bare argument.
+				if (args[i].Length > 0 && switches.Contains(args[i][0]))
 				{
                     // The switch character is removed after lowercasing, so options are registered
                     // without the leading character.
@@ -308,11 +308,11 @@ namespace common
 
         internal override void SetValue(T data, string s)
         {
-            // The lowercased copy is used only for the required check and the validity checks; the
-            // property gets the text exactly as typed.
+            // The lowercased copy is used for the required check, the validity checks and the
+            // property alike.
             Value = valueToLower ? s.ToLower() : s;
             var property = parameter.GetPropertyInfo();
-            property.SetValue(data, s, null);
+            property.SetValue(data, Value, null);
         }
 
         internal override bool RequiredValueMissing()

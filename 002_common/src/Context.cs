@@ -55,7 +55,10 @@ namespace common
             var stdout = Console.OpenStandardOutput();
             // Output is always rewrapped, using the current console encoding when none is given;
             // AutoFlush keeps lines from staying in the buffer after the process exits.
-            Console.SetOut(new StreamWriter(stdout, outenc ?? Console.OutputEncoding) { AutoFlush = true});
+            var encoding = outenc ?? Console.OutputEncoding;
+            // UTF-8 goes out without a byte order mark, which would stand in front of the first line.
+            if (encoding.CodePage == Encoding.UTF8.CodePage) encoding = new UTF8Encoding(false);
+            Console.SetOut(new StreamWriter(stdout, encoding) { AutoFlush = true});
         }
 
         public void Dispose()

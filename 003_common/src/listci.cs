@@ -244,7 +244,7 @@ namespace common
 		{
 			for( int i = 0; i < args.Length; ++i )
 			{
-				if( switches.Contains( args[ i ][ 0 ] ) )
+				if( args[ i ].Length > 0 && switches.Contains( args[ i ][ 0 ] ) )
 				{
 					// The leading switch char is stripped after lowering, so "/O" and "-o" both
 					// become "o". Options built with toLower false then compare against the
