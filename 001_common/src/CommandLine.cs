@@ -246,22 +246,20 @@ namespace common
           bool found=false;
           foreach (var option in options)
           {
-            var o=option;
-
             // The first registered option that matches wins; later options with the same name are
             // never reached.
-            if (o.OptionMatches(s))
+            if (option.OptionMatches(s))
             {
               found=true;
 
-              if (o.AcceptsValue)
+              if (option.AcceptsValue)
               {
                 // The following argument is consumed as the value even when it starts with a
                 // switch character, so "-ci -out" sets the culture to "-out".
-                if (i<args.Length-1) o.SetValue(data, args[++i]);
-                else WriteError("Error at "+args[i]+": "+o.Name+" expected");
+                if (i<args.Length-1) option.SetValue(data, args[++i]);
+                else WriteError("Error at "+args[i]+": "+option.Name+" expected");
               }
-              else o.SetValue(data, null);
+              else option.SetValue(data, null);
 
               break;
             }
@@ -297,8 +295,7 @@ namespace common
 
       foreach (var option in options)
       {
-        var o=option;
-        if (o.RequiredValueMissing()) WriteError("Error: "+o.Name+" missing");
+        if (option.RequiredValueMissing()) WriteError("Error: "+option.Name+" missing");
       }
 
 
@@ -306,8 +303,7 @@ namespace common
 
       foreach (var option in options)
       {
-        var o=option;
-        var s=o.PerformChecks();
+        var s=option.PerformChecks();
         // Only the first failing check across all options is reported before returning.
         if (s!=null) { WriteError("Error: "+s); return; }
       }
@@ -525,8 +521,7 @@ namespace common
 
     internal override string DisplayHelp(char switchChar)
     {
-      string org=switchChar+option;
-      string s=org;
+      string s=switchChar+option;
       // Pads to the next 8-column stop, always by at least one space: "-ci" (3 characters) gains 5
       // spaces, and an 8-character switch gains a full 8.
       s+=new String(' ', 8-s.Length%8)+"["+name+"] ";
@@ -649,8 +644,7 @@ namespace common
 
     internal override string DisplayHelp(char switchChar)
     {
-      string org=switchChar+option;
-      string s=org;
+      string s=switchChar+option;
       s+=new String(' ', 8-s.Length%8)+"["+name+"] ";
       s+=new String(' ', 8-s.Length%8)+description;
       return s;
@@ -699,8 +693,7 @@ namespace common
 
     internal override string DisplayHelp(char switchChar)
     {
-      string org=switchChar+option;
-      string s=org;
+      string s=switchChar+option;
       s+=new String(' ', 8-s.Length%8)+description;
       return s;
     }
@@ -752,8 +745,7 @@ namespace common
 
     internal override string DisplayHelp(char switchChar)
     {
-      string org=switchChar+option;
-      string s=org;
+      string s=switchChar+option;
       s+=new String(' ', 8-s.Length%8)+description;
       return s;
     }

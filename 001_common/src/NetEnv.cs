@@ -46,16 +46,16 @@ namespace common
         {
           // The input reported is Console.InputEncoding, which Context does not alter; only output
           // and culture can be switched.
-          var ci=Console.InputEncoding;
-          Console.WriteLine("input code page: "+ci.CodePage.ToString());
-          Console.WriteLine("input Windows code page: "+ci.WindowsCodePage.ToString());
-          Console.WriteLine("input encoding: "+ci.EncodingName);
+          var encoding=Console.InputEncoding;
+          Console.WriteLine("input code page: "+encoding.CodePage.ToString());
+          Console.WriteLine("input Windows code page: "+encoding.WindowsCodePage.ToString());
+          Console.WriteLine("input encoding: "+encoding.EncodingName);
 
           // The writer installed by Context holds the encoding that output really uses.
-          ci=Console.Out.Encoding;
-          Console.WriteLine("output code page: "+ci.CodePage.ToString());
-          Console.WriteLine("output Windows code page: "+ci.WindowsCodePage.ToString());
-          Console.WriteLine("output encoding: "+ci.EncodingName);
+          encoding=Console.Out.Encoding;
+          Console.WriteLine("output code page: "+encoding.CodePage.ToString());
+          Console.WriteLine("output Windows code page: "+encoding.WindowsCodePage.ToString());
+          Console.WriteLine("output encoding: "+encoding.EncodingName);
 
           var culture=Thread.CurrentThread.CurrentCulture;
           Console.WriteLine("culture: "+culture.Name);
