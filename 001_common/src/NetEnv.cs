@@ -19,8 +19,8 @@ namespace common
     static void Main(string[] args)
     {
       var parameters=new NetEnvParameters();
-      // Passing true lowercases the arguments, so culture and encoding values also reach the
-      // properties lowercased; the lookups compare names case-insensitively.
+      // Passing true lowercases the switches; the culture and encoding values reach the properties
+      // as given, and the lookups compare names case-insensitively.
       var parser=new CommandLineParser<NetEnvParameters>(parameters, true);
       parser.Add("ci", "culture", "culture info", p => p.CI).AddCheck(Tools.CultureInfoCheck, "'{0}' is not a valid culture");
       parser.Add("out", "encoding", "output encoding", p => p.OutEnc).AddCheck(Tools.EncodingCheck, "'{0}' is not a valid encoding");
